@@ -122,7 +122,7 @@ namespace MuLauncher
             StartPosition = FormStartPosition.CenterScreen;
             BackColor = Color.Black;
             DoubleBuffered = true;
-            scale = ChooseScale(DeviceDpi);
+            using (Graphics screen = CreateGraphics()) scale = ChooseScale((int)screen.DpiX);
             ClientSize = new Size((int)(LayoutWidth * scale), (int)(LayoutHeight * scale));
 
             // If the icon cannot be extracted the form keeps its default icon.
@@ -349,7 +349,7 @@ namespace MuLauncher
         }
 
         /// <summary>Cartela dorada centrada en el borde superior de una franja.</summary>
-        static void DrawPlaque(Graphics g, string text, Rectangle panel)
+        internal static void DrawPlaque(Graphics g, string text, Rectangle panel)
         {
             // The plate straddles the panel's top edge, 19 units above and 19 below, inset 55 on
             // each side; for NewsBox it spans x 89 to 329 and y 271 to 309.
