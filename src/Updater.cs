@@ -42,14 +42,14 @@ namespace MuLauncher
             Uri manifestUri = new Uri(settings.ManifestUrl);
             using (HttpClient http = new HttpClient())
             {
-                Report("Buscando actualizaciones...", null);
+                Report("Buscando actualizaciones...", null, token);
                 using (HttpResponseMessage response = await http.GetAsync(manifestUri, token).ConfigureAwait(false))
                 {
                     response.EnsureSuccessStatusCode();
                     Manifest = Manifest.Read(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
                 }
 
-                Report(fullCheck ? "Verificando archivos..." : "Comprobando archivos...", null);
+                Report(fullCheck ? "Verificando archivos..." : "Comprobando archivos...", null, token);
                 List<ManifestEntry> pending = new List<ManifestEntry>();
                 foreach (ManifestEntry entry in Manifest.Files)
                 {
@@ -73,13 +73,18 @@ namespace MuLauncher
                     Process.Start(new ProcessStartInfo(LocalPath(launcher)) { WorkingDirectory = settings.BaseDirectory, UseShellExecute = false });
                     return UpdateResult.LauncherRestarting;
                 }
-                Report("Archivos al día", 1);
+                Report("Archivos al día", 1, token);
                 return UpdateResult.Completed;
             }
         }
 
-        void Report(string text, double? value)
+        /// <summary>
+        /// Once cancelled, as when the window closes, the run ends here instead of reporting to a
+        /// form that is gone.
+        /// </summary>
+        void Report(string text, double? value, CancellationToken token)
         {
+            token.ThrowIfCancellationRequested();
             Progress?.Invoke(text, value);
         }
 
@@ -135,7 +140,7 @@ namespace MuLauncher
                     {
                         await target.WriteAsync(buffer, 0, read, token).ConfigureAwait(false);
                         done += read;
-                        Report("Descargando " + entry.Path, total == 0 ? 1 : (double)done / total);
+                        Report("Descargando " + entry.Path, total == 0 ? 1 : (double)done / total, token);
                     }
                 }
             }

@@ -16,15 +16,21 @@ namespace MuLauncher.Tests
             Settings settings = Settings.Load();
             Assert.False(string.IsNullOrEmpty(settings.ServerName));
             Assert.False(string.IsNullOrEmpty(settings.ManifestUrl));
-            TestSupport.RunUi(() =>
+            using (TestSite site = new TestSite())
             {
-                using (LauncherForm form = new LauncherForm(settings))
+                // The configured address is a placeholder; a failed update would stop on its
+                // message box.
+                settings.ManifestUrl = site.Url;
+                TestSupport.RunUi(() =>
                 {
-                    // Painted once, then closed, which also cancels the update Shown started.
-                    form.Shown += (s, e) => { form.Refresh(); form.Close(); };
-                    Application.Run(form);
-                }
-            });
+                    using (LauncherForm form = new LauncherForm(settings))
+                    {
+                        // Painted once, then closed, which also cancels the update Shown started.
+                        form.Shown += (s, e) => { form.Refresh(); form.Close(); };
+                        Application.Run(form);
+                    }
+                });
+            }
         }
 
         [Fact]

@@ -49,14 +49,14 @@ namespace MuLauncher.Tests
         }
 
         /// <summary>
-        /// Mono's WinForms runs message loops on one thread only, so every test's forms run on
-        /// this one. It has no synchronization context, so the forms install WinForms' own, and it
-        /// is a background thread, so a hung dialog cannot keep the run alive.
+        /// Mono's WinForms takes no message loop on a new thread once one has ended, so every
+        /// test's forms run on this one thread. It has no synchronization context, so the forms
+        /// install WinForms' own, and it is a background thread, so a hung dialog cannot keep the
+        /// run alive.
         /// </summary>
         static readonly BlockingCollection<Action> uiWork = new BlockingCollection<Action>();
-        static readonly Thread uiThread = StartUiThread();
 
-        static Thread StartUiThread()
+        static TestSupport()
         {
             Thread thread = new Thread(() =>
             {
@@ -64,7 +64,6 @@ namespace MuLauncher.Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            return thread;
         }
 
         public static void RunUi(Action action)
