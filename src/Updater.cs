@@ -108,15 +108,20 @@ namespace MuLauncher
             FileInfo file = new FileInfo(LocalPath(entry));
             if (!file.Exists) return true;
             if (entry.OnlyIfMissing) return false;
-            return file.Length != entry.Size || fullCheck && !string.Equals(HashFile(file.FullName), entry.Sha256, StringComparison.OrdinalIgnoreCase);
+            return !Matches(file.FullName, entry, fullCheck);
         }
 
-        static string HashFile(string path)
+        /// <summary>
+        /// The size must match; the SHA-256 is compared, ignoring case, only when checkHash is set.
+        /// </summary>
+        static bool Matches(string path, ManifestEntry entry, bool checkHash)
         {
+            if (new FileInfo(path).Length != entry.Size) return false;
+            if (!checkHash) return true;
             using (SHA256 sha = SHA256.Create())
             using (FileStream stream = File.OpenRead(path))
             {
-                return Manifest.ToHex(sha.ComputeHash(stream));
+                return string.Equals(Manifest.ToHex(sha.ComputeHash(stream)), entry.Sha256, StringComparison.OrdinalIgnoreCase);
             }
         }
 
@@ -145,7 +150,7 @@ namespace MuLauncher
                 }
             }
 
-            if (new FileInfo(temp).Length != entry.Size || !string.Equals(HashFile(temp), entry.Sha256, StringComparison.OrdinalIgnoreCase))
+            if (!Matches(temp, entry, true))
             {
                 File.Delete(temp);
                 throw new InvalidDataException("El archivo descargado " + entry.Path + " no coincide con el manifiesto.");
