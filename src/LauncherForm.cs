@@ -210,17 +210,13 @@ namespace MuLauncher
                 {
                     // Copiar los bytes antes de decodificar: el Bitmap queda independiente
                     // del archivo en disco y no queda bloqueado para futuros reemplazos.
-                    using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(local)))
-                    {
-                        return new Bitmap(stream);
-                    }
+                    // El stream queda abierto: GDI+ lo necesita mientras viva el Bitmap.
+                    return new Bitmap(new MemoryStream(File.ReadAllBytes(local)));
                 }
 
-                // Used only when no launcher-bg.jpg sits in the base directory.
-                using (Stream embedded = Assembly.GetExecutingAssembly().GetManifestResourceStream("launcher-bg.jpg"))
-                {
-                    return new Bitmap(embedded);
-                }
+                // Used only when no launcher-bg.jpg sits in the base directory; the resource
+                // stream likewise stays open for the Bitmap's lifetime.
+                return new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream("launcher-bg.jpg"));
             }
             catch (Exception) { return null; }
         }
@@ -505,6 +501,7 @@ namespace MuLauncher
                     string version = manifest == null ? string.Empty : "Versión del cliente " + manifest.Version;
                     g.DrawString(version, small, dim, new RectangleF(PlayBox.X + 20, PlayBox.Bottom - 70, PlayBox.Width - 40, 22), center1);
                 }
+                center1.Dispose();
             }
         }
 
