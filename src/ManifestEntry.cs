@@ -1,8 +1,6 @@
 /*
  * One file record: path, size, SHA-256 and OnlyIfMissing flag.
  */
-using System.Security.Cryptography;
-
 namespace MuLauncher
 {
     sealed class ManifestEntry
