@@ -381,7 +381,7 @@ namespace MuLauncher
             using (SolidBrush bodyBrush = new SolidBrush(Theme.TextDim))
             using (SolidBrush cardFill = new SolidBrush(Color.FromArgb(150, 30, 22, 14)))
             using (SolidBrush bar = new SolidBrush(Theme.GoldDim))
-            using (Pen cardBorder = new Pen(Color.FromArgb(110, 232, 196, 120)))
+            using (Pen cardBorder = new Pen(Color.FromArgb(110, Theme.Gold)))
             {
                 // Cards start shifted up by the scroll offset; the clip hides what falls outside.
                 float y = content.Y - newsScroll;
@@ -428,7 +428,7 @@ namespace MuLauncher
                 // possible, its top sits 67 units down the track.
                 float thumb = Math.Max(20f, track.Height * content.Height / newsContentHeight);
                 float thumbTop = track.Y + (track.Height - thumb) * (newsScroll / (newsContentHeight - content.Height));
-                using (SolidBrush trackBrush = new SolidBrush(Color.FromArgb(60, 232, 196, 120)))
+                using (SolidBrush trackBrush = new SolidBrush(Color.FromArgb(60, Theme.Gold)))
                 using (SolidBrush thumbBrush = new SolidBrush(Theme.Gold))
                 {
                     g.FillRectangle(trackBrush, track);
@@ -484,7 +484,7 @@ namespace MuLauncher
                     g.DrawString(serverText, status, text, dotX + 16, dotY);
                 }
 
-                using (Pen rule = new Pen(Color.FromArgb(90, 232, 196, 120)))
+                using (Pen rule = new Pen(Color.FromArgb(90, Theme.Gold)))
                 {
                     g.DrawLine(rule, PlayBox.X + 40, PlayBox.Y + 112, PlayBox.Right - 40, PlayBox.Y + 112);
                 }
@@ -538,7 +538,7 @@ namespace MuLauncher
                     g.FillRectangle(brush, fill);
                 }
             }
-            using (Pen border = new Pen(Color.FromArgb(160, 232, 196, 120)))
+            using (Pen border = new Pen(Color.FromArgb(160, Theme.Gold)))
             {
                 g.DrawRectangle(border, bar.X - 1, bar.Y - 1, bar.Width + 1, bar.Height + 1);
             }
