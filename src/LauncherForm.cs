@@ -533,7 +533,7 @@ namespace MuLauncher
             {
                 // The gradient spans the whole bar, so its colours stay fixed while the fill
                 // grows.
-                using (Brush brush = Theme.GoldBrush(new RectangleF(bar.X, bar.Y, bar.Width, bar.Height), true))
+                using (Brush brush = Theme.GoldBrush(bar, true))
                 {
                     g.FillRectangle(brush, fill);
                 }
