@@ -454,14 +454,12 @@ namespace MuLauncher
 
         void DrawPlayBox(Graphics g)
         {
-            // Only its X and width are used, to centre text horizontally in the play box.
-            RectangleF center = new RectangleF(PlayBox.X, 0, PlayBox.Width, 0);
             using (Font title = Theme.DisplayFont(19f, FontStyle.Bold))
             using (Font status = Theme.BodyFont(10f, FontStyle.Bold))
             using (Font small = Theme.BodyFont(8.5f, FontStyle.Regular))
             {
                 Theme.SpacedText(g, settings.ServerName, title, Theme.Gold,
-                    new RectangleF(center.X, PlayBox.Y + 34, center.Width, 34), 2.5f, true);
+                    new RectangleF(PlayBox.X, PlayBox.Y + 34, PlayBox.Width, 34), 2.5f, true);
 
                 string serverText;
                 Color serverColor;
