@@ -455,7 +455,7 @@ namespace MuLauncher
         void DrawPlayBox(Graphics g)
         {
             using (Font title = Theme.DisplayFont(19f, FontStyle.Bold))
-            using (Font status = Theme.BodyFont(10f, FontStyle.Bold))
+            using (Font statusFont = Theme.BodyFont(10f, FontStyle.Bold))
             using (Font small = Theme.BodyFont(8.5f, FontStyle.Regular))
             {
                 Theme.SpacedText(g, settings.ServerName, title, Theme.Gold,
@@ -469,7 +469,7 @@ namespace MuLauncher
                     case ServerState.Offline: serverText = "Offline"; serverColor = Theme.Offline; break;
                     default: serverText = "Comprobando el servidor..."; serverColor = Theme.TextDim; break;
                 }
-                SizeF textSize = g.MeasureString(serverText, status);
+                SizeF textSize = g.MeasureString(serverText, statusFont);
                 // Centres the dot, its 16-unit gap and the text as one group.
                 float dotX = PlayBox.X + (PlayBox.Width - textSize.Width - 16) / 2f;
                 float dotY = PlayBox.Y + 78;
@@ -479,7 +479,7 @@ namespace MuLauncher
                 {
                     g.FillEllipse(ring, dotX - 3, dotY + 3, 15, 15);
                     g.FillEllipse(dot, dotX + 1, dotY + 7, 7, 7);
-                    g.DrawString(serverText, status, text, dotX + 16, dotY);
+                    g.DrawString(serverText, statusFont, text, dotX + 16, dotY);
                 }
 
                 using (Pen rule = new Pen(Color.FromArgb(90, Theme.Gold)))
@@ -487,19 +487,18 @@ namespace MuLauncher
                     g.DrawLine(rule, PlayBox.X + 40, PlayBox.Y + 112, PlayBox.Right - 40, PlayBox.Y + 112);
                 }
 
-                StringFormat center1 = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+                StringFormat centered = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                 using (SolidBrush statusBrush = new SolidBrush(Theme.Text))
                 {
-                    // this.status is needed because the local Font named status hides the field.
-                    g.DrawString(this.status, status, statusBrush, new RectangleF(PlayBox.X + 20, PlayBox.Y + 118, PlayBox.Width - 40, 40), center1);
+                    g.DrawString(status, statusFont, statusBrush, new RectangleF(PlayBox.X + 20, PlayBox.Y + 118, PlayBox.Width - 40, 40), centered);
                 }
                 using (SolidBrush dim = new SolidBrush(Theme.TextDim))
                 {
                     // Blank until an update has supplied a manifest.
                     string version = manifest == null ? string.Empty : "Versión del cliente " + manifest.Version;
-                    g.DrawString(version, small, dim, new RectangleF(PlayBox.X + 20, PlayBox.Bottom - 70, PlayBox.Width - 40, 22), center1);
+                    g.DrawString(version, small, dim, new RectangleF(PlayBox.X + 20, PlayBox.Bottom - 70, PlayBox.Width - 40, 22), centered);
                 }
-                center1.Dispose();
+                centered.Dispose();
             }
         }
 
