@@ -59,13 +59,13 @@ namespace MuLauncher {
             var b = Bounds;
             // Hover brightens the gradient only while Enabled, so a disabled button never looks
             // live.
-            var fill1 = Hover && Enabled
+            var fillTop = Hover && Enabled
                 ? Color.FromArgb(235, 70, 50, 24)
                 : Color.FromArgb(225, 38, 27, 14);
-            var fill2 = Hover && Enabled
+            var fillBottom = Hover && Enabled
                 ? Color.FromArgb(235, 30, 20, 9)
                 : Color.FromArgb(235, 12, 8, 5);
-            using (var fill = new LinearGradientBrush(b, fill1, fill2, LinearGradientMode.Vertical))
+            using (var fill = new LinearGradientBrush(b, fillTop, fillBottom, LinearGradientMode.Vertical))
                 g.FillRectangle(fill, b);
             Theme.GoldLine(g, b, 1.5f);
             using (var inner = new Pen(Color.FromArgb(70, Theme.Gold)))
